@@ -66,13 +66,13 @@ namespace SmartInteractAddin.ContractHandlers.SmartGesture
         /// </summary>
         public bool SetFeatureStatus(int type, int value)
         {
-            if (!_deviceSupport || !_vantageSatisfied)
-            {
-                Logger.Info("Device is not supported or Vantage is not satisfied");
-                return false;
-            }
             lock (_updateLock)
             {
+                if (!_deviceSupport || !_vantageSatisfied)
+                {
+                    Logger.Info("Device is not supported or Vantage is not satisfied");
+                    return false;
+                }
                 switch(type)
                 {
                     case 1:
