@@ -62,9 +62,8 @@ namespace SmartInteractAddin.Entry
                 if (SessionChangeTrigger.ConnectionEstablished == eventArgs.Trigger)
                 {
                     Logger.Info("sessionChange trigger: " + eventArgs.ToIntentedJson());
-                    // The value is unused; the call is made only for its side effect of creating
-                    // the agent.
-                    var instance = SmartGestureAgent.GetInstance();
+                    // The call is made only for its side effect of creating the agent.
+                    SmartGestureAgent.GetInstance();
                 }
             }
         }
