@@ -72,13 +72,10 @@ namespace Evritra.ImController.Contracts.SystemManagement.PrecisionTouchpad
         /// </summary>
         public bool Support()
         {
-            bool support = false;
-            if (SettingList.Find((setting) => {
+            return SettingList.Find((setting) => {
                 // Value is a string here, so the test compares text, not a number.
-                return setting.Key == ("Supported") && (setting.Value == "1");
-            }) != null)
-                support = true;
-            return support;
+                return setting.Key == "Supported" && setting.Value == "1";
+            }) != null;
         }
 
     }
